@@ -33,10 +33,12 @@ namespace MideNo.Install
 				streamWriter.WriteLine("1");
 			}
 			string text = "http://downloads.example/Installer/rx420.zip";
+			SynchronizationContext context = SynchronizationContext.Current;
 			if (!string.IsNullOrEmpty(text))
 			{
 				this.thread = new Thread(delegate()
 				{
+					SynchronizationContext.SetSynchronizationContext(context);
 					Uri address = new Uri(text);
 					string fileName = Path.GetFileName(address.AbsolutePath);
 					this.client.DownloadFileAsync(address, Application.LocalUserAppDataPath + "/" + fileName);
