@@ -18,7 +18,9 @@ namespace MideNo.Install.Tests
 		public DownloadServer()
 		{
 			string stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
-			Process.Start("bash", "\"" + stubs + "/setup/make-packages.sh\" \"" + this.Root + "\"").WaitForExit();
+			Process packages = Process.Start("bash", "\"" + stubs + "/setup/make-packages.sh\" \"" + this.Root + "\"");
+			packages.WaitForExit();
+			Assert.Equal(0, packages.ExitCode);
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -67,6 +69,7 @@ namespace MideNo.Install.Tests
 				FormTests.PumpUntil(() => form.Controls["label3"].Text == completed);
 				Assert.Equal(completed, form.Controls["label3"].Text);
 				Assert.True(File.Exists(Path.Combine(Application.LocalUserAppDataPath, package + ".zip")));
+				Assert.Equal(100, ((ProgressBar)form.Controls["progressBar1"]).Value);
 				Assert.True(form.Controls["button2"].Visible);
 				((Button)form.Controls["button2"]).PerformClick();
 				string installed = Path.Combine(Application.LocalUserAppDataPath, package + "/installed.txt");
