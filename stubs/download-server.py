@@ -16,7 +16,7 @@ class Handler(http.server.BaseHTTPRequestHandler):
 	def do_GET(self):
 		path = posixpath.normpath(urllib.parse.unquote(urllib.parse.urlsplit(self.path).path)).lstrip('/')
 		file = os.path.join(self.server.root, path)
-		if not path or not os.path.isfile(file):
+		if not os.path.isfile(file):
 			self.send_error(404)
 			return
 		with open(file, 'rb') as source:

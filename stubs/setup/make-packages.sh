@@ -11,6 +11,5 @@ mcs -nologo -out:"$work/setup.msi" "$here/Setup.cs"
 cp "$work/setup.msi" "$work/setup.exe"
 for name in HumiPressureDisk rx420
 do
-	rm -f "$1/Installer/$name.zip"
 	python3 -m zipfile -c "$1/Installer/$name.zip" "$work/setup.msi" "$work/setup.exe"
 done
