@@ -26,11 +26,12 @@ namespace MideNo.Install
 
 		private void button1_Click(object sender, EventArgs e)
 		{
+			this.button1.Enabled = false;
 			using (StreamWriter streamWriter = File.CreateText(Application.LocalUserAppDataPath + "\\busy.txt"))
 			{
 				streamWriter.WriteLine("1");
 			}
-			string text = "http://downloads.example/Installer/HumiPressureDisk.zip";
+			string text = "https://downloads.example/Installer/HumiPressureDisk.zip";
 			SynchronizationContext context = SynchronizationContext.Current;
 			if (!string.IsNullOrEmpty(text))
 			{
@@ -47,6 +48,10 @@ namespace MideNo.Install
 
 		private void Client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
 		{
+			if (e.TotalBytesToReceive < 0L)
+			{
+				return;
+			}
 			base.Invoke(new MethodInvoker(delegate()
 			{
 				this.progressBar1.Minimum = 0;
@@ -88,6 +93,7 @@ namespace MideNo.Install
 					this.button2.Enabled = true;
 					return;
 				}
+				this.button1.Enabled = true;
 				if (!this.langs)
 				{
 					this.label3.Text = "Download failed";

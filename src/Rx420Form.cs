@@ -28,11 +28,12 @@ namespace MideNo.Install
 
 		private void button1_Click(object sender, EventArgs e)
 		{
+			this.button1.Enabled = false;
 			using (StreamWriter streamWriter = File.CreateText(Application.LocalUserAppDataPath + "\\busy.txt"))
 			{
 				streamWriter.WriteLine("1");
 			}
-			string text = "http://downloads.example/Installer/rx420.zip";
+			string text = "https://downloads.example/Installer/rx420.zip";
 			SynchronizationContext context = SynchronizationContext.Current;
 			if (!string.IsNullOrEmpty(text))
 			{
@@ -76,7 +77,7 @@ namespace MideNo.Install
 				this.button2.Visible = true;
 				this.progressBar1.Value = 100;
 			}
-			else if (!File.Exists(Application.LocalUserAppDataPath + "/rx240.zip"))
+			else if (!File.Exists(Application.LocalUserAppDataPath + "/rx420.zip"))
 			{
 				this.button1.Show();
 				this.label3.Show();
@@ -108,6 +109,10 @@ namespace MideNo.Install
 
 		private void Client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
 		{
+			if (e.TotalBytesToReceive < 0L)
+			{
+				return;
+			}
 			base.Invoke(new MethodInvoker(delegate()
 			{
 				this.progressBar1.Minimum = 0;
@@ -154,6 +159,7 @@ namespace MideNo.Install
 					this.button2.Enabled = true;
 					return;
 				}
+				this.button1.Enabled = true;
 				if (!this.langs)
 				{
 					this.label3.Text = "Download failed";

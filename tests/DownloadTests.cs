@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using Xunit;
 
@@ -13,19 +15,35 @@ namespace MideNo.Install.Tests
 	{
 		public readonly string Root = Path.Combine(Path.GetTempPath(), "mideno-packages-" + Guid.NewGuid().ToString("N"));
 
+		public readonly WebProxy Proxy;
+
+		public readonly WebProxy NoLengthProxy;
+
 		private readonly Process server;
+
+		private readonly Process noLengthServer;
 
 		public DownloadServer()
 		{
-			string stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
-			Process packages = Process.Start("bash", "\"" + stubs + "/setup/make-packages.sh\" \"" + this.Root + "\"");
+			Process packages = Process.Start("bash", "\"" + Stubs + "/setup/make-packages.sh\" \"" + this.Root + "\"");
 			packages.WaitForExit();
 			Assert.Equal(0, packages.ExitCode);
+			X509Certificate standIn = X509Certificate.CreateFromCertFile(Path.Combine(this.Root, "cert.pem"));
+			ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => certificate.Equals(standIn);
+			this.server = this.Start("", out this.Proxy);
+			this.noLengthServer = this.Start(" nolength", out this.NoLengthProxy);
+			WebRequest.DefaultWebProxy = this.Proxy;
+		}
+
+		private static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
+
+		private Process Start(string options, out WebProxy proxy)
+		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
-			this.server = Process.Start(new ProcessStartInfo("python3", "\"" + stubs + "/download-server.py\" \"" + this.Root + "\" " + port) { UseShellExecute = false });
+			Process started = Process.Start(new ProcessStartInfo("python3", "\"" + Stubs + "/download-server.py\" \"" + this.Root + "\" " + port + options) { UseShellExecute = false });
 			FormTests.PumpUntil(delegate()
 			{
 				try
@@ -38,12 +56,14 @@ namespace MideNo.Install.Tests
 					return false;
 				}
 			});
-			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+			proxy = new WebProxy("http://127.0.0.1:" + port);
+			return started;
 		}
 
 		public void Dispose()
 		{
 			this.server.Kill();
+			this.noLengthServer.Kill();
 			Directory.Delete(this.Root, true);
 		}
 	}
@@ -66,6 +86,7 @@ namespace MideNo.Install.Tests
 			using (Form form = FormTests.Open(args))
 			{
 				((Button)form.Controls["button1"]).PerformClick();
+				Assert.False(form.Controls["button1"].Enabled);
 				FormTests.PumpUntil(() => form.Controls["label3"].Text == completed);
 				Assert.Equal(completed, form.Controls["label3"].Text);
 				Assert.True(File.Exists(Path.Combine(Application.LocalUserAppDataPath, package + ".zip")));
@@ -115,12 +136,37 @@ namespace MideNo.Install.Tests
 					FormTests.PumpUntil(() => boxShown);
 					Assert.Equal("Download failed", form.Controls["label3"].Text);
 					Assert.True(boxShown);
+					Assert.True(form.Controls["button1"].Enabled);
 				}
 			}
 			finally
 			{
 				timer.Dispose();
 				File.Move(zip + ".away", zip);
+			}
+		}
+
+		[Theory]
+		[InlineData("Download completato")]
+		[InlineData("Download completed", "rx420", "en")]
+		public void UnknownLengthDownloadShowsNoNegativePercent(string completed, params string[] args)
+		{
+			WebRequest.DefaultWebProxy = this.server.NoLengthProxy;
+			List<string> shown = new List<string>();
+			try
+			{
+				using (Form form = FormTests.Open(args))
+				{
+					form.Controls["label3"].TextChanged += delegate { shown.Add(form.Controls["label3"].Text); };
+					((Button)form.Controls["button1"]).PerformClick();
+					FormTests.PumpUntil(() => form.Controls["label3"].Text == completed);
+					Assert.Equal(completed, form.Controls["label3"].Text);
+					Assert.DoesNotContain(shown, text => text.Contains("-"));
+				}
+			}
+			finally
+			{
+				WebRequest.DefaultWebProxy = this.server.Proxy;
 			}
 		}
 	}
