@@ -13,12 +13,12 @@ namespace MideNo.Install
 
 		public static Form CreateForm(string[] args)
 		{
-			bool lang = Array.IndexOf(args, "en") < 0;
+			bool italian = Array.IndexOf(args, "en") < 0;
 			if (Array.IndexOf(args, "rx420") >= 0)
 			{
-				return new Rx420Form(lang);
+				return new Rx420Form(italian);
 			}
-			return new HumiPressureDiskForm(lang);
+			return new HumiPressureDiskForm(italian);
 		}
 	}
 }

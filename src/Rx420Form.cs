@@ -12,11 +12,11 @@ namespace MideNo.Install
 {
 	public class Rx420Form : Form
 	{
-		public Rx420Form(bool lang)
+		public Rx420Form(bool italian)
 		{
 			this.InitializeComponent();
-			this.langs = lang;
-			if (!this.langs)
+			this.italian = italian;
+			if (!this.italian)
 			{
 				this.button2.Text = "Install";
 				this.label2.Text = "Compatible Data loggers";
@@ -50,7 +50,7 @@ namespace MideNo.Install
 
 		private void rx420_Load(object sender, EventArgs e)
 		{
-			if (!this.langs)
+			if (!this.italian)
 			{
 				this.label3.Text = "Press download to get started";
 			}
@@ -62,7 +62,7 @@ namespace MideNo.Install
 			this.client = new WebClient();
 			if (File.Exists(Application.LocalUserAppDataPath + "/rx420/setup.exe"))
 			{
-				if (!this.langs)
+				if (!this.italian)
 				{
 					this.label3.Text = "Download completed";
 				}
@@ -92,7 +92,7 @@ namespace MideNo.Install
 				this.button1.BackColor = Color.Gray;
 				this.progressBar1.Visible = false;
 				this.label3.Visible = false;
-				if (!this.langs)
+				if (!this.italian)
 				{
 					this.label1.Text = "Program already installed";
 					this.label1.Visible = true;
@@ -120,7 +120,7 @@ namespace MideNo.Install
 				double num = double.Parse(e.BytesReceived.ToString());
 				double num2 = double.Parse(e.TotalBytesToReceive.ToString());
 				double num3 = num / num2 * 100.0;
-				if (!this.langs)
+				if (!this.italian)
 				{
 					this.label3.Text = "Downloaded: " + string.Format("{0:0.##}", num3) + "%";
 				}
@@ -147,7 +147,7 @@ namespace MideNo.Install
 				FileInfo fileInfo = new FileInfo(Application.LocalUserAppDataPath + "/rx420.zip");
 				if (fileInfo.Length > 10L)
 				{
-					if (!this.langs)
+					if (!this.italian)
 					{
 						this.label3.Text = "Download completed";
 					}
@@ -160,7 +160,7 @@ namespace MideNo.Install
 					return;
 				}
 				this.button1.Enabled = true;
-				if (!this.langs)
+				if (!this.italian)
 				{
 					this.label3.Text = "Download failed";
 					MessageBox.Show("Please check your network and network policy");
@@ -357,7 +357,7 @@ namespace MideNo.Install
 
 		private Label label1;
 
-		private bool langs = true;
+		private bool italian = true;
 
 		private IContainer components = null;
 	}
