@@ -33,14 +33,14 @@ namespace MideNo.Install
 			{
 				streamWriter.WriteLine("1");
 			}
-			string text = "https://downloads.example/Installer/rx420.zip";
+			string url = "https://downloads.example/Installer/rx420.zip";
 			SynchronizationContext context = SynchronizationContext.Current;
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(url))
 			{
 				this.thread = new Thread(delegate()
 				{
 					SynchronizationContext.SetSynchronizationContext(context);
-					Uri address = new Uri(text);
+					Uri address = new Uri(url);
 					string fileName = Path.GetFileName(address.AbsolutePath);
 					this.client.DownloadFileAsync(address, Application.LocalUserAppDataPath + "/" + fileName);
 				});
@@ -117,21 +117,19 @@ namespace MideNo.Install
 			{
 				this.progressBar1.Minimum = 0;
 				this.progressBar1.Maximum = 100;
-				double num = double.Parse(e.BytesReceived.ToString());
-				double num2 = double.Parse(e.TotalBytesToReceive.ToString());
-				double num3 = num / num2 * 100.0;
+				double percent = (double)e.BytesReceived / e.TotalBytesToReceive * 100.0;
 				if (!this.italian)
 				{
-					this.label3.Text = "Downloaded: " + string.Format("{0:0.##}", num3) + "%";
+					this.label3.Text = "Downloaded: " + string.Format("{0:0.##}", percent) + "%";
 				}
 				else
 				{
-					this.label3.Text = "Scaricato il: " + string.Format("{0:0.##}", num3) + "%";
+					this.label3.Text = "Scaricato il: " + string.Format("{0:0.##}", percent) + "%";
 				}
-				this.progressBar1.Value = int.Parse(Math.Truncate(num3).ToString());
+				this.progressBar1.Value = (int)percent;
 				this.button1.Enabled = false;
 				this.button1.BackColor = Color.Gray;
-				if (num3 == 100.0)
+				if (percent == 100.0)
 				{
 					this.button2.Visible = true;
 					this.button2.Enabled = true;
